@@ -65,7 +65,7 @@ namespace TELVIMEX
 		public Image MakePreprocessingFiltersGraph()
 		{
 			Bitmap bmp = new Bitmap(128, 128);
-			Graphics g = Graphics.FromImage(bmp);
+			using Graphics g = Graphics.FromImage(bmp);
 			g.FillRectangle(Brushes.LightGray, 0, 0, 127, 127);
 			int[] pal = BuildPalette();
 			Point[] p = new Point[128];
@@ -145,7 +145,7 @@ namespace TELVIMEX
 			Bitmap outbmp = new Bitmap(wid, hei);
 			BitmapData data = source.LockBits(new Rectangle(0, 0, source.Width, source.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
 			uint[] col = new uint[wid / pm.PatternSize.Width];
-			Graphics gr = Graphics.FromImage(outbmp);
+			using Graphics gr = Graphics.FromImage(outbmp);
 			int patWid = pm.PatternSize.Width, patHei = pm.PatternSize.Height;
 			int matCols = source.Width / patWid, matRows = source.Height / patHei;
 			int lastCol = source.Width % patWid;
