@@ -87,7 +87,7 @@ namespace TELVIMEX
 			int[] p = new int[0x100];
 
 			for (int i = 0; i < p.Length; i++)
-				p[i] = (int)Math.Min(0xFF, (int)(0xFF * Math.Pow(i / (double)0xFF, 1 / gamma) + 0.5));
+				p[i] = Math.Min(0xFF, (int)(0xFF * Math.Pow(i / (double)0xFF, 1 / gamma) + 0.5));
 
 			return p;
 		}
@@ -193,9 +193,7 @@ namespace TELVIMEX
 					// The sums cover three bytes per pixel over every line of the block, so
 					// dividing by the block byte count gives an average of 0..255.
 					int val = (int)(col[c] / ((c == col.Length - 1) ? lastBlockSize : blockSize));
-					int val_ext = pal[val];
-
-					Bitmap tile = pm.GetMatchingPattern(val_ext);
+					Bitmap tile = pm.GetMatchingPattern(pal[val]);
 					gr.DrawImage(tile, new Point(c * patWid, row * patHei));
 					// Sums are cleared because the same array accumulates the next row of blocks.
 					col[c] = 0;
