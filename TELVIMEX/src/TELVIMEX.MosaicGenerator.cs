@@ -152,23 +152,23 @@ namespace TELVIMEX
 			int blockSize = patWid * patHei * 3;
 			int lastBlockSize = lastCol > 0 ? (lastCol * patHei * 3) : blockSize;
 			int[] pal = BuildPalette();
-			byte* salp = (byte*)data.Scan0;
+			byte* pPixel = (byte*)data.Scan0;
 
 			for (int row = 0; row < matRows; row++) {
 				for (int h = 0; h < patHei; h++) {
 					for (int c = 0; c < matCols; c++) {
-						uint cis = 0;
+						uint sum = 0;
 
 						for (int w = 0; w < patWid; w++) {
-							cis += *salp;
-							salp++;
-							cis += *salp;
-							salp++;
-							cis += *salp;
-							salp++;
+							sum += *pPixel;
+							pPixel++;
+							sum += *pPixel;
+							pPixel++;
+							sum += *pPixel;
+							pPixel++;
 						}
 
-						col[c] += cis;
+						col[c] += sum;
 					}
 
 					// After the partial last block the pointer is advanced to the next 4-byte
@@ -176,17 +176,17 @@ namespace TELVIMEX
 					uint final = 0;
 
 					for (int l = 0; l < lastCol; l++) {
-						final += *salp;
-						salp++;
-						final += *salp;
-						salp++;
-						final += *salp;
-						salp++;
+						final += *pPixel;
+						pPixel++;
+						final += *pPixel;
+						pPixel++;
+						final += *pPixel;
+						pPixel++;
 					}
 
 					if (lastCol > 0)
 						col[matCols] += final;
-					while ((long)salp % 4 != 0) salp++;
+					while ((long)pPixel % 4 != 0) pPixel++;
 				}
 
 				for (int c = 0; c < col.Length; c++) {
